@@ -24,8 +24,9 @@ namespace ImpresionDeKardex.Tests
                                                ?? "Data Source=127.0.0.1,1433;Initial Catalog=escolar;User ID=kardex;Password=kardex";
 
         public static FormImprimeKardex Abre(long clave_unica, string clave_carrera = "014", decimal plan = 2011, int generacion = 2020, string grupo = "ESCOLAR",
-                                             string modalidad = "CON CREDITOS", short area = 0, string dependencia = "015")
+                                             string modalidad = "CON CREDITOS", short area = 0, string dependencia = "015", Action<Form> respuesta = null)
         {
+            Responde(respuesta ?? (dialogo => dialogo.Close()));
             FormImprimeKardex forma = new FormImprimeKardex(CONEXION, clave_unica, clave_carrera, plan, generacion, grupo, dependencia, modalidad, area, "S");
             forma.Show();
             Espera(forma);
@@ -47,13 +48,15 @@ namespace ImpresionDeKardex.Tests
         private static System.Windows.Forms.Timer reloj;
 
         /// <summary>
-        /// Answers each dialog that opens over the form while messages are pumped, until the next
-        /// call replaces the answer.
+        /// The dialogs that opened over the last form opened, each answered as Abre was told
+        /// (closed by default), so that no modal dialog blocks a test.
         /// </summary>
-        public static List<Form> Responde(Action<Form> respuesta)
+        public static List<Form> DIALOGOS = new List<Form>();
+
+        private static void Responde(Action<Form> respuesta)
         {
             if (reloj != null) reloj.Dispose();
-            List<Form> vistas = new List<Form>();
+            List<Form> vistas = DIALOGOS = new List<Form>();
             reloj = new System.Windows.Forms.Timer { Interval = 50 };
             reloj.Tick += (s, e) =>
             {
@@ -65,7 +68,6 @@ namespace ImpresionDeKardex.Tests
                     }
             };
             reloj.Start();
-            return vistas;
         }
 
         public static T Campo<T>(object objeto, string nombre)

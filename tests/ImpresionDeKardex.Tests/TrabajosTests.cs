@@ -88,7 +88,6 @@ namespace ImpresionDeKardex.Tests
             Assert.False(Campo<CheckBox>(escolar, "checkBoxUsarClaveInterna").Visible);
             escolar.Close();
 
-            Responde(dialogo => dialogo.Close());
             FormImprimeKardex supervisor = Abre(100001, grupo: "SUPERVISORESESCOLARVISUAL");
             CheckBox clave_interna = Campo<CheckBox>(supervisor, "checkBoxUsarClaveInterna");
             Assert.True(clave_interna.Visible);
@@ -117,19 +116,17 @@ namespace ImpresionDeKardex.Tests
         [Fact]
         public void EligeElPromedioUnaVezPorForma()
         {
-            var dialogos = Responde(dialogo =>
+            FormImprimeKardex forma = Abre(100001, grupo: "SUPERVISORESESCOLARVISUAL", respuesta: dialogo =>
             {
                 Campo<RadioButton>(dialogo, "radioButtonPromedioPonderado").Checked = true;
                 Campo<Button>(dialogo, "buttonAceptar").PerformClick();
             });
-            FormImprimeKardex forma = Abre(100001, grupo: "SUPERVISORESESCOLARVISUAL");
-            Assert.Single(dialogos);
-            Assert.IsType<FormConfiguracionPromedio>(dialogos[0]);
+            Assert.IsType<FormConfiguracionPromedio>(Assert.Single(DIALOGOS));
             Assert.Equal("8.46", Renglones(forma)[0]["promedio"]);
 
             Campo<ComboBox>(forma, "comboBoxOrdenacion").SelectedIndex = 1;
             Espera(forma);
-            Assert.Single(dialogos);
+            Assert.Single(DIALOGOS);
             Assert.Equal("8.46", Renglones(forma)[0]["promedio"]);
             forma.Close();
         }
@@ -152,11 +149,10 @@ namespace ImpresionDeKardex.Tests
         [Fact]
         public void AvisaCuandoNoHayDatosDeLaFacultad()
         {
-            var mensajes = Responde(dialogo => dialogo.Close());
             FormImprimeKardex forma = Abre(100005);
 
             Assert.True(forma.IsDisposed);
-            Assert.Equal(new[] { "No se han podido calcular los Datos de la Facultad para este Alumno" }, mensajes.Select(m => Campo<string>(m, "msgbox_text")));
+            Assert.Equal(new[] { "No se han podido calcular los Datos de la Facultad para este Alumno" }, DIALOGOS.Select(m => Campo<string>(m, "msgbox_text")));
         }
     }
 }
