@@ -26,6 +26,8 @@ namespace ImpresionDeKardex.Tests
         public static FormImprimeKardex Abre(long clave_unica, string clave_carrera = "014", decimal plan = 2011, int generacion = 2020, string grupo = "ESCOLAR",
                                              string modalidad = "CON CREDITOS", short area = 0, string dependencia = "015", Action<Form> respuesta = null)
         {
+            // A form left open by a failed test would answer for this one.
+            foreach (Form abierta in Application.OpenForms.Cast<Form>().ToList()) abierta.Close();
             Responde(respuesta ?? (dialogo => dialogo.Close()));
             FormImprimeKardex forma = new FormImprimeKardex(CONEXION, clave_unica, clave_carrera, plan, generacion, grupo, dependencia, modalidad, area, "S");
             forma.Show();
@@ -64,7 +66,9 @@ namespace ImpresionDeKardex.Tests
                     if (!(dialogo is FormImprimeKardex) && dialogo.Visible && !vistas.Contains(dialogo))
                     {
                         vistas.Add(dialogo);
-                        respuesta(dialogo);
+                        // A dialog the answer does not fit is closed; the test's checks catch it.
+                        try { respuesta(dialogo); }
+                        catch { dialogo.Close(); }
                     }
             };
             reloj.Start();
