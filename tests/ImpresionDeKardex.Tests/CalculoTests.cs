@@ -34,8 +34,8 @@ namespace ImpresionDeKardex.Tests
                      "DELETE FROM dbo.AlumnosDatosFacultad WHERE clave_unica IN (200001, 200002); " +
                      "INSERT INTO dbo.AlumnosCarreras VALUES (200001, '014', 2011, 2021, 0); " +
                      "INSERT INTO dbo.Kardex VALUES " +
-                     // A failed first attempt, then 9 on the second: the later approving grade counts.
-                     "(2001, 200001, '014', 2011, 1101, '2021-2022', '1', 'G1', 1, 1, 1, '5', 'R', '2021-12-01', 1, 'S'), " +
+                     // Approved with 6, then with 9 on a second attempt: the later approving grade counts.
+                     "(2001, 200001, '014', 2011, 1101, '2021-2022', '1', 'G1', 1, 1, 1, '6', 'A', '2021-12-01', 1, 'S'), " +
                      "(2002, 200001, '014', 2011, 1101, '2022-2023', '1', 'G1', 1, 12, 2, '9', 'A', '2022-12-01', 1, 'S'), " +
                      // Approved without a numeric grade.
                      "(2003, 200001, '014', 2011, 1102, '2021-2022', '1', 'G1', 1, 1, 1, 'AC', 'A', '2021-12-02', 1, 'S'), " +
