@@ -25,10 +25,12 @@ namespace Microsoft.Reporting.WinForms
         public LocalReport LocalReport { get; private set; }
 
         /// <summary>
-        /// Without a definition or a data source yet there is nothing to show.
+        /// Without a definition or a data source yet there is nothing to show. The grid is bound
+        /// anew, so columns the data source gained since the last refresh show too.
         /// </summary>
         public void RefreshReport()
         {
+            renglones.DataSource = null;
             if (LocalReport.definicion != null && LocalReport.DataSources.Count > 0)
                 renglones.DataSource = LocalReport.DataSources[0].Value;
         }
