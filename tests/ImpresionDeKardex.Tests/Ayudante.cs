@@ -23,6 +23,15 @@ namespace ImpresionDeKardex.Tests
         public static readonly string CONEXION = Environment.GetEnvironmentVariable("KARDEX_CONEXION")
                                                ?? "Data Source=127.0.0.1,1433;Initial Catalog=escolar;User ID=kardex;Password=kardex";
 
+        /// <summary>
+        /// The AlumnosDatosFacultad columns that CalculaDatosFacultad writes.
+        /// </summary>
+        public static readonly string[] CIFRAS_FACULTAD = { "semestre_actual", "materias_cursadas", "materias_aprobadas", "materias_pendientes",
+                                                            "materias_cursadas_obligatorias", "materias_aprobadas_obligatorias", "creditos_cursados",
+                                                            "creditos_aprobados", "creditos_optativos_cursados", "creditos_optativos_pasados",
+                                                            "examenes_ordinarios", "examenes_extraordinarios", "examenes_titulo",
+                                                            "examenes_regularizacion", "promedio", "promedio_ponderado" };
+
         public static FormImprimeKardex Abre(long clave_unica, string clave_carrera = "014", decimal plan = 2011, int generacion = 2020, string grupo = "ESCOLAR",
                                              string modalidad = "CON CREDITOS", short area = 0, string dependencia = "015", Action<Form> respuesta = null)
         {

@@ -51,10 +51,7 @@ namespace ImpresionDeKardex.Tests
 
             DataRow datos = Consulta("SELECT * FROM dbo.AlumnosDatosFacultad WHERE clave_unica = 200001 AND clave_carrera = '014' AND clave_plan_estudios = 2011 AND generacion = 2021").Rows[0];
             Assert.Equal(new object[] { 11, 6, 5, 1, 4, 4, 36, 32, 8, 4, 5, 1, 0, 1, 7.50m, 7.46m },
-                         new[] { "semestre_actual", "materias_cursadas", "materias_aprobadas", "materias_pendientes", "materias_cursadas_obligatorias",
-                                 "materias_aprobadas_obligatorias", "creditos_cursados", "creditos_aprobados", "creditos_optativos_cursados",
-                                 "creditos_optativos_pasados", "examenes_ordinarios", "examenes_extraordinarios", "examenes_titulo", "examenes_regularizacion",
-                                 "promedio", "promedio_ponderado" }.Select(c => datos[c]));
+                         CIFRAS_FACULTAD.Select(c => datos[c]));
             Assert.Empty(Consulta("SELECT clave_unica FROM dbo.AlumnosDatosFacultad WHERE clave_unica = 200002").Rows);
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
@@ -50,12 +51,12 @@ namespace ImpresionDeKardex.Tests
 
             FormImprimeKardex forma = Abre(100001);
 
+            // Generation 2020 is in semester 13 from August 2026 to January 2027, 14 after it.
+            DateTime hoy = DateTime.Today;
+            int semestre = (((hoy.Month >= 8) ? hoy.Year : hoy.Year - 1) - 2020) * 2 + ((hoy.Month >= 8 || hoy.Month == 1) ? 1 : 2);
             DataRow datos = Consulta("SELECT * FROM dbo.AlumnosDatosFacultad WHERE clave_unica = 100001 AND clave_plan_estudios = 2011").Rows[0];
-            Assert.Equal(new object[] { 13, 9, 8, 1, 7, 7, 56, 52, 8, 4, 9, 3, 2, 2, 8.43m, 8.46m },
-                         new[] { "semestre_actual", "materias_cursadas", "materias_aprobadas", "materias_pendientes", "materias_cursadas_obligatorias",
-                                 "materias_aprobadas_obligatorias", "creditos_cursados", "creditos_aprobados", "creditos_optativos_cursados",
-                                 "creditos_optativos_pasados", "examenes_ordinarios", "examenes_extraordinarios", "examenes_titulo", "examenes_regularizacion",
-                                 "promedio", "promedio_ponderado" }.Select(c => datos[c]));
+            Assert.Equal(new object[] { semestre, 9, 8, 1, 7, 7, 56, 52, 8, 4, 9, 3, 2, 2, 8.43m, 8.46m },
+                         CIFRAS_FACULTAD.Select(c => datos[c]));
 
             DataRow resumen = Renglones(forma)[0];
             Assert.Equal(new object[] { "7", "2", "7 de 7", "1", "48", "8", "48 de 300", "4 de 40", "9", "8", "56", "52" },
