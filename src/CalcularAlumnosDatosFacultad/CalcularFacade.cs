@@ -56,7 +56,7 @@ namespace CalcularAlumnosDatosFacultad
                           new SqlParameter("@clave_plan_estudios", clave_plan_estudios),
                           new SqlParameter("@clave_area_especializacion", clave_area_especializacion));
 
-            // One entry per subject taken; the grade stays null until an approving row is read.
+            // One entry per subject taken, and one per approved subject with its grade.
             Dictionary<string, DataRow> cursadas = new Dictionary<string, DataRow>();
             Dictionary<string, string> calificaciones_aprobadas = new Dictionary<string, string>();
             int examenes_ordinarios = 0, examenes_extraordinarios = 0, examenes_titulo = 0, examenes_regularizacion = 0;
@@ -84,16 +84,16 @@ namespace CalcularAlumnosDatosFacultad
             {
                 int creditos = Convert.ToInt32(materia.Value["creditos"]);
                 string clave_tipo = materia.Value["clave_tipo"].ToString().Trim();
-                bool aprobada = calificaciones_aprobadas.ContainsKey(materia.Key);
+                bool optativa = (clave_tipo == TIPO_OPTATIVO), obligatoria = TIPOS_OBLIGATORIOS.Contains(clave_tipo);
 
                 creditos_cursados += creditos;
-                if (clave_tipo == TIPO_OPTATIVO) creditos_optativos_cursados += creditos;
-                if (TIPOS_OBLIGATORIOS.Contains(clave_tipo)) materias_cursadas_obligatorias++;
-                if (!aprobada) continue;
+                if (optativa) creditos_optativos_cursados += creditos;
+                if (obligatoria) materias_cursadas_obligatorias++;
+                if (!calificaciones_aprobadas.ContainsKey(materia.Key)) continue;
 
                 creditos_aprobados += creditos;
-                if (clave_tipo == TIPO_OPTATIVO) creditos_optativos_pasados += creditos;
-                if (TIPOS_OBLIGATORIOS.Contains(clave_tipo)) materias_aprobadas_obligatorias++;
+                if (optativa) creditos_optativos_pasados += creditos;
+                if (obligatoria) materias_aprobadas_obligatorias++;
 
                 decimal calificacion;
                 if (decimal.TryParse(calificaciones_aprobadas[materia.Key], NumberStyles.Number, CultureInfo.InvariantCulture, out calificacion))
