@@ -15,31 +15,26 @@ namespace ImpresionDeKardex
         public string PROMEDIO             = "";
         public string TIPO_PROMEDIO_USANDO = "Normal";
 
-        private string PROMEDIO_NORMAL     = "";
         private string PROMEDIO_PONDERADO  = "";
 
         public FormConfiguracionPromedio(string promedio, string promedio_ponderado)
         {
-            PROMEDIO = PROMEDIO_NORMAL = promedio;
+            PROMEDIO = promedio;
             PROMEDIO_PONDERADO = promedio_ponderado;
 
             InitializeComponent();
 
-            radioButtonPromedio.Text += PROMEDIO_NORMAL;
+            radioButtonPromedio.Text += promedio;
             radioButtonPromedioPonderado.Text += PROMEDIO_PONDERADO;
         }
 
         private void buttonAceptar_Click(object sender, EventArgs e)
         {
+            // The plain choice keeps the values set in the constructor.
             if (radioButtonPromedioPonderado.Checked)
             {
                 PROMEDIO = PROMEDIO_PONDERADO;
                 TIPO_PROMEDIO_USANDO = "Ponderado";
-            }
-            else
-            {
-                PROMEDIO = PROMEDIO_NORMAL;
-                TIPO_PROMEDIO_USANDO = "Normal";
             }
             this.Close();
         }
