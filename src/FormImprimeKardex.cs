@@ -1510,14 +1510,17 @@ namespace ImpresionDeKardex
         }
 
         /// <summary>
-        /// Fills the general columns from the first attempt row and marks them visible. kardex[0]
+        /// Fills the general columns from the first attempt row, the key and name from the first
+        /// one with a revalidation if there is one, and marks them visible. kardex[0]
         /// holds the subject key, but insertaRenglonKardex starts from index 1, so that key is not
         /// stored.
         /// </summary>
         private void llenaInformacionGeneral(DataTable info_materia, int n_renglon, ref string[] kardex)
         {
             string clave_habitat = "", nombre_materia = "";
-            ajustaClavesYNombres(info_materia.Rows[0], ref clave_habitat, ref nombre_materia);
+            // A revalidation may come with a later attempt than the first.
+            DataRow[] revalidada = info_materia.Select("clave_materia_revalidada IS NOT NULL");
+            ajustaClavesYNombres((revalidada.Length > 0) ? revalidada[0] : info_materia.Rows[0], ref clave_habitat, ref nombre_materia);
             
             // A 1-based row number padded to two digits, so index 0 gives "01". From 100 on the
             // number grows to three digits, since PadLeft does not truncate.
@@ -1843,10 +1846,10 @@ namespace ImpresionDeKardex
         }
 
         /// <summary>
-        /// Finds groups of identical rows for the problem subjects and deletes one row per group,
-        /// the one with the highest id. A group of three identical rows therefore needs two runs to
-        /// come down to one. The group search spans all careers, but the id lookup is limited to
-        /// the current career and plan, so groups elsewhere are left alone.
+        /// Finds groups of identical rows for the problem subjects and deletes rows of each group,
+        /// highest id first, until one is left, before the rest are moved to another plan. The
+        /// group search spans all careers, but the id lookup is limited to the current career and
+        /// plan, so rows elsewhere are left alone.
         /// </summary>
         private void ajustaKardex_RegistrosRepetidos(string claves_materias_error)
         {
@@ -1886,9 +1889,10 @@ namespace ImpresionDeKardex
                               new SqlParameter("@periodo", materias_duplicadas.Rows[i]["periodo"].ToString()),
                               new SqlParameter("@clave_carrera", CLAVE_CARRERA));
 
-                // Rows[0] is the highest id because of the descending sort.
-                if (repetidas.Rows.Count > 0)
-                    ids.Add(repetidas.Rows[0]["id"]);
+                // The rows come highest id first. Of a group of n identical rows, n - 1 are
+                // deleted, at most those found here.
+                for (int j = 0; j < Math.Min(repetidas.Rows.Count, Convert.ToInt32(materias_duplicadas.Rows[i]["n"]) - 1); j++)
+                    ids.Add(repetidas.Rows[j]["id"]);
             }
 
             if (ids.Count > 0)

@@ -105,8 +105,9 @@ namespace CalcularAlumnosDatosFacultad
                 }
             }
 
-            decimal promedio = (n_califs > 0) ? Math.Round(suma_califs / n_califs, 2) : 0;
-            decimal promedio_ponderado = (suma_creditos_califs > 0) ? Math.Round(suma_califs_ponderadas / suma_creditos_califs, 2) : 0;
+            // A half rounds up, e.g. 7.625 gives 7.63.
+            decimal promedio = (n_califs > 0) ? Math.Round(suma_califs / n_califs, 2, MidpointRounding.AwayFromZero) : 0;
+            decimal promedio_ponderado = (suma_creditos_califs > 0) ? Math.Round(suma_califs_ponderadas / suma_creditos_califs, 2, MidpointRounding.AwayFromZero) : 0;
             // E.g. generation 2020 in period "1" of 2026-2027 is in semester 13.
             int semestre_actual = (Convert.ToInt32(ciclo_escolar_actual.clave_ciclo_escolar.Substring(0, 4)) - generacion) * 2 + Convert.ToInt32(ciclo_escolar_actual.periodo);
 

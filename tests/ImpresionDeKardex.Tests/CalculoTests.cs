@@ -30,9 +30,9 @@ namespace ImpresionDeKardex.Tests
         [Fact]
         public void CalculaLasCifrasDelAlumnoEInsertaSuRenglon()
         {
-            Consulta("DELETE FROM dbo.Kardex WHERE clave_unica IN (200001, 200002); DELETE FROM dbo.AlumnosCarreras WHERE clave_unica = 200001; " +
-                     "DELETE FROM dbo.AlumnosDatosFacultad WHERE clave_unica IN (200001, 200002); " +
-                     "INSERT INTO dbo.AlumnosCarreras VALUES (200001, '014', 2011, 2021, 0); " +
+            Consulta("DELETE FROM dbo.Kardex WHERE clave_unica IN (200001, 200002, 200003); DELETE FROM dbo.AlumnosCarreras WHERE clave_unica IN (200001, 200003); " +
+                     "DELETE FROM dbo.AlumnosDatosFacultad WHERE clave_unica IN (200001, 200002, 200003); " +
+                     "INSERT INTO dbo.AlumnosCarreras VALUES (200001, '014', 2011, 2021, 0), (200003, '014', 2011, 2021, 0); " +
                      "INSERT INTO dbo.Kardex VALUES " +
                      // Approved with 6, then with 9 on a second attempt: the later approving grade counts.
                      "(2001, 200001, '014', 2011, 1101, '2021-2022', '1', 'G1', 1, 1, 1, '6', 'A', '2021-12-01', 1, 'S'), " +
@@ -43,16 +43,22 @@ namespace ImpresionDeKardex.Tests
                      "(2005, 200001, '014', 2011, 1201, '2021-2022', '2', 'G1', 1, 4, 1, '6', 'A', '2022-06-01', 1, 'S'), " +
                      "(2006, 200001, '014', 2011, 1203, '2021-2022', '2', 'G1', 1, 1, 1, '8', 'A', '2022-06-02', 1, 'S'), " +
                      "(2007, 200001, '014', 2011, 1302, '2021-2022', '2', 'G1', 1, 1, 1, '6', 'R', '2022-06-03', 1, 'S'), " +
-                     "(2008, 200002, '014', 2011, 1101, '2021-2022', '1', 'G1', 1, 1, 1, '9', 'A', '2021-12-01', 1, 'S'); ");
+                     "(2008, 200002, '014', 2011, 1101, '2021-2022', '1', 'G1', 1, 1, 1, '9', 'A', '2021-12-01', 1, 'S'), " +
+                     // Weighted (8 × 6 + 7 × 6 + 8 × 4) / 16 = 7.625, which rounds up.
+                     "(2009, 200003, '014', 2011, 1102, '2021-2022', '1', 'G1', 1, 1, 1, '8', 'A', '2021-12-01', 1, 'S'), " +
+                     "(2010, 200003, '014', 2011, 1103, '2021-2022', '1', 'G1', 1, 1, 1, '7', 'A', '2021-12-02', 1, 'S'), " +
+                     "(2011, 200003, '014', 2011, 1203, '2021-2022', '1', 'G1', 1, 1, 1, '8', 'A', '2021-12-03', 1, 'S'); ");
             CicloEscolar ciclo = new CicloEscolar { clave_ciclo_escolar = "2026-2027", periodo = "1" };
 
             new CalcularFacade(CONEXION, "015").CalculaDatosFacultad(200001, "014", 2011, 2021, 0, ciclo);
             new CalcularFacade(CONEXION, "015").CalculaDatosFacultad(200002, "014", 2011, 2021, 0, ciclo);
+            new CalcularFacade(CONEXION, "015").CalculaDatosFacultad(200003, "014", 2011, 2021, 0, ciclo);
 
             DataRow datos = Consulta("SELECT * FROM dbo.AlumnosDatosFacultad WHERE clave_unica = 200001 AND clave_carrera = '014' AND clave_plan_estudios = 2011 AND generacion = 2021").Rows[0];
             Assert.Equal(new object[] { 11, 6, 5, 1, 4, 4, 36, 32, 8, 4, 5, 1, 0, 1, 7.50m, 7.46m },
                          CIFRAS_FACULTAD.Select(c => datos[c]));
             Assert.Empty(Consulta("SELECT clave_unica FROM dbo.AlumnosDatosFacultad WHERE clave_unica = 200002").Rows);
+            Assert.Equal(7.63m, Consulta("SELECT promedio_ponderado FROM dbo.AlumnosDatosFacultad WHERE clave_unica = 200003").Rows[0][0]);
         }
     }
 }

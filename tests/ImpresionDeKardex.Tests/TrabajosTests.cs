@@ -55,7 +55,7 @@ namespace ImpresionDeKardex.Tests
             DateTime hoy = DateTime.Today;
             int semestre = (((hoy.Month >= 8) ? hoy.Year : hoy.Year - 1) - 2020) * 2 + ((hoy.Month >= 8 || hoy.Month == 1) ? 1 : 2);
             DataRow datos = Consulta("SELECT * FROM dbo.AlumnosDatosFacultad WHERE clave_unica = 100001 AND clave_plan_estudios = 2011").Rows[0];
-            Assert.Equal(new object[] { semestre, 9, 8, 1, 7, 7, 56, 52, 8, 4, 9, 3, 2, 2, 8.43m, 8.46m },
+            Assert.Equal(new object[] { semestre, 9, 8, 1, 7, 7, 56, 52, 8, 4, 10, 3, 2, 2, 8.43m, 8.46m },
                          CIFRAS_FACULTAD.Select(c => datos[c]));
 
             DataRow resumen = Renglones(forma)[0];
