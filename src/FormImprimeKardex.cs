@@ -633,39 +633,39 @@ namespace ImpresionDeKardex
 
             // ----- Tabla Final ------- 
 
-            DataTable hgacfacd = new DataTable();
-            string consulta_hgacfacd = " SELECT        clave_unica, semestre_actual, promedio_inscripcion, promedio, promedio_ponderado, materias_cursadas, materias_aprobadas, materias_pendientes, creditos_cursados, ";
-            consulta_hgacfacd += "               creditos_aprobados, creditos_optativos_pasados, creditos_optativos_cursados, examenes_ordinarios, examenes_extraordinarios, examenes_titulo, ";
-            consulta_hgacfacd += "               examenes_regularizacion, realizo_tramite_inscripcion, realizo_colegiatura, materias_aprobadas_obligatorias, materias_cursadas_obligatorias ";
-            consulta_hgacfacd += " FROM          AlumnosDatosFacultad ";
-            consulta_hgacfacd += " WHERE         (clave_unica = " + CLAVE_UNICA.ToString() + ") AND " 
-                               + "  clave_carrera = @clave_carrera "
-                               + "AND clave_plan_estudios = " + CLAVE_PLAN_ESTUDIOS.ToString() + " "
-                               + "AND generacion = " + GENERACION.ToString();
+            DataTable datos_facultad_alumno = new DataTable();
+            string consulta_datos_facultad_alumno = " SELECT        clave_unica, semestre_actual, promedio_inscripcion, promedio, promedio_ponderado, materias_cursadas, materias_aprobadas, materias_pendientes, creditos_cursados, ";
+            consulta_datos_facultad_alumno += "               creditos_aprobados, creditos_optativos_pasados, creditos_optativos_cursados, examenes_ordinarios, examenes_extraordinarios, examenes_titulo, ";
+            consulta_datos_facultad_alumno += "               examenes_regularizacion, realizo_tramite_inscripcion, realizo_colegiatura, materias_aprobadas_obligatorias, materias_cursadas_obligatorias ";
+            consulta_datos_facultad_alumno += " FROM          AlumnosDatosFacultad ";
+            consulta_datos_facultad_alumno += " WHERE         (clave_unica = " + CLAVE_UNICA.ToString() + ") AND " 
+                                           + "  clave_carrera = @clave_carrera "
+                                           + "AND clave_plan_estudios = " + CLAVE_PLAN_ESTUDIOS.ToString() + " "
+                                           + "AND generacion = " + GENERACION.ToString();
 
-            consultaDatos(ref hgacfacd, consulta_hgacfacd, new SqlParameter("@clave_carrera", CLAVE_CARRERA));
-            if (hgacfacd.Rows.Count > 0)
+            consultaDatos(ref datos_facultad_alumno, consulta_datos_facultad_alumno, new SqlParameter("@clave_carrera", CLAVE_CARRERA));
+            if (datos_facultad_alumno.Rows.Count > 0)
             {
                 //CREDITOS TOTALES
-                RESUMEN_KARDEX.total_creditos_cursados = Convert.ToInt32(hgacfacd.Rows[0]["creditos_cursados"].ToString());
-                RESUMEN_KARDEX.creditos_optativos_cursados = Convert.ToInt32(hgacfacd.Rows[0]["creditos_optativos_cursados"].ToString());
+                RESUMEN_KARDEX.total_creditos_cursados = Convert.ToInt32(datos_facultad_alumno.Rows[0]["creditos_cursados"].ToString());
+                RESUMEN_KARDEX.creditos_optativos_cursados = Convert.ToInt32(datos_facultad_alumno.Rows[0]["creditos_optativos_cursados"].ToString());
                 // Obligatory figures are derived as total minus optional, e.g. 320 credits taken
                 // with 40 optional gives 280 obligatory. Approved credits follow the same pattern.
                 RESUMEN_KARDEX.creditos_obligatorios_cursados = RESUMEN_KARDEX.total_creditos_cursados - RESUMEN_KARDEX.creditos_optativos_cursados;
 
-                RESUMEN_KARDEX.total_creditos_aprobados = Convert.ToInt32(hgacfacd.Rows[0]["creditos_aprobados"].ToString());
-                RESUMEN_KARDEX.creditos_optativos_aprobados = Convert.ToInt32(hgacfacd.Rows[0]["creditos_optativos_pasados"].ToString());
+                RESUMEN_KARDEX.total_creditos_aprobados = Convert.ToInt32(datos_facultad_alumno.Rows[0]["creditos_aprobados"].ToString());
+                RESUMEN_KARDEX.creditos_optativos_aprobados = Convert.ToInt32(datos_facultad_alumno.Rows[0]["creditos_optativos_pasados"].ToString());
                 RESUMEN_KARDEX.creditos_obligatorios_aprobados = RESUMEN_KARDEX.total_creditos_aprobados - RESUMEN_KARDEX.creditos_optativos_aprobados;
 
                 //MATERIAS TOTALES
-                RESUMEN_KARDEX.total_materias_cursadas = Convert.ToInt32(hgacfacd.Rows[0]["materias_cursadas"].ToString());
-                RESUMEN_KARDEX.materias_obligatorias_cursadas = Convert.ToInt32(hgacfacd.Rows[0]["materias_cursadas_obligatorias"].ToString());
+                RESUMEN_KARDEX.total_materias_cursadas = Convert.ToInt32(datos_facultad_alumno.Rows[0]["materias_cursadas"].ToString());
+                RESUMEN_KARDEX.materias_obligatorias_cursadas = Convert.ToInt32(datos_facultad_alumno.Rows[0]["materias_cursadas_obligatorias"].ToString());
                 // Here the optional count is the derived one: 50 subjects taken with 44 obligatory
                 // gives 6 optional.
                 RESUMEN_KARDEX.materias_optativas_cursadas = RESUMEN_KARDEX.total_materias_cursadas - RESUMEN_KARDEX.materias_obligatorias_cursadas;
 
-                RESUMEN_KARDEX.total_materias_aprobadas = Convert.ToInt32(hgacfacd.Rows[0]["materias_aprobadas"].ToString());
-                RESUMEN_KARDEX.materias_obligatorias_aprobadas = Convert.ToInt32(hgacfacd.Rows[0]["materias_aprobadas_obligatorias"].ToString());
+                RESUMEN_KARDEX.total_materias_aprobadas = Convert.ToInt32(datos_facultad_alumno.Rows[0]["materias_aprobadas"].ToString());
+                RESUMEN_KARDEX.materias_obligatorias_aprobadas = Convert.ToInt32(datos_facultad_alumno.Rows[0]["materias_aprobadas_obligatorias"].ToString());
                 RESUMEN_KARDEX.materias_optativas_aprobadas = RESUMEN_KARDEX.total_materias_aprobadas - RESUMEN_KARDEX.materias_obligatorias_aprobadas;
 
                 // Remaining credits are clamped at zero, so 310 approved against 300 needed shows
@@ -684,7 +684,7 @@ namespace ImpresionDeKardex
                 Int32 semestre_actual = 0;
                 try
                 {
-                    semestre_actual = Convert.ToInt32(hgacfacd.Rows[0]["semestre_actual"].ToString());
+                    semestre_actual = Convert.ToInt32(datos_facultad_alumno.Rows[0]["semestre_actual"].ToString());
                 }
                 catch
                 {
@@ -693,9 +693,9 @@ namespace ImpresionDeKardex
                 // Only dependencia "011" from semester 12 on uses the weighted average for the
                 // summary.
                 if (semestre_actual >= 12 && ID_DEPENDENCIA == "011")
-                    RESUMEN_KARDEX.promedio = Convert.ToDecimal(hgacfacd.Rows[0]["promedio_ponderado"].ToString());
+                    RESUMEN_KARDEX.promedio = Convert.ToDecimal(datos_facultad_alumno.Rows[0]["promedio_ponderado"].ToString());
                 else
-                    RESUMEN_KARDEX.promedio = Convert.ToDecimal(hgacfacd.Rows[0]["promedio"].ToString());
+                    RESUMEN_KARDEX.promedio = Convert.ToDecimal(datos_facultad_alumno.Rows[0]["promedio"].ToString());
 
                 // The text is split only when obtenTotalMateriasObligatorias used the credits
                 // form. For example, "300- de 40" gives "300" and " de 40"; the second part keeps
