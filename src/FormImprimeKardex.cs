@@ -936,7 +936,7 @@ namespace ImpresionDeKardex
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].columna = ColumnasKardex.nombre_materia;
             CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].nombre  = "TextboxNOMBRE_MATERIA";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].tama    = (VISIBILIDAD_COLUMNAS[3].ToString() == "0") ? "0cm" : TAM_NOMBRE.ToString() + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].tama    = (VISIBILIDAD_COLUMNAS[3].ToString() == "0") ? "0cm" : TAM_NOMBRE + "cm";
             CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].oculto  = (VISIBILIDAD_COLUMNAS[3].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.condicion].columna = ColumnasKardex.condicion;
@@ -1403,9 +1403,7 @@ namespace ImpresionDeKardex
         /// </summary>
         private DataTable obtenInfoKardexPorMateria( string clave_materia)
         {
-            string fecha_inscripcion = "";
-
-            fecha_inscripcion = "( dbo.Kardex.clave_ciclo_escolar + ' - ' + dbo.Kardex.periodo >= @ciclo_ini) AND(dbo.Kardex.clave_ciclo_escolar + ' - ' + dbo.Kardex.periodo <= @ciclo_fin) AND ";
+            string fecha_inscripcion = "( dbo.Kardex.clave_ciclo_escolar + ' - ' + dbo.Kardex.periodo >= @ciclo_ini) AND(dbo.Kardex.clave_ciclo_escolar + ' - ' + dbo.Kardex.periodo <= @ciclo_fin) AND ";
 
             DataTable info_kardex_alumno = new DataTable();
             string consulta_kardex_alumno = " SELECT  dbo.Kardex.clave_materia, Materias_1.nombre AS nombre_materia, dbo.Kardex.estado_materia, dbo.MateriasxPlanEstudio.creditos, dbo.TiposExamen.nombre AS nombre_examen, dbo.Kardex.calificacion, ";
@@ -1808,8 +1806,7 @@ namespace ImpresionDeKardex
 
                 if (materia.Rows.Count > 0)
                 {
-                    DataRow[] plan_corto = null;
-                    plan_corto = planes.Select(" clave_materia = " + claves[i] + " AND clave_carrera = '" + CLAVE_CARRERA.Replace("'", "''") + "'");
+                    DataRow[] plan_corto = planes.Select(" clave_materia = " + claves[i] + " AND clave_carrera = '" + CLAVE_CARRERA.Replace("'", "''") + "'");
 
                     if (plan_corto.Length == 0)
                         plan_corto = planes.Select(" clave_materia = " + claves[i], " clave_carrera ");
@@ -1983,7 +1980,7 @@ namespace ImpresionDeKardex
             for (int i = 0; i < valores.Count; i++)
             {
                 nombres_parametros[i] = "@p" + i.ToString();
-                parametros[i] = new SqlParameter(nombres_parametros[i], (object)(valores[i] ?? ""));
+                parametros[i] = new SqlParameter(nombres_parametros[i], valores[i] ?? "");
             }
 
             string consulta_inserta_kardex_alumno = "INSERT INTO [ImpresionKardex] ([clave_unica], [no_reporte], [nombre_facultad], [nombre_alumno], [nombre_carrera], [generacion], [clave_plan_estudios], [promedio], [fecha_impresion], [num], [clave], [materia], [con], [cre], [eo], [fecha_eo], [ee], [fecha_ee], [et], [fecha_et], [eo2], [fecha_eo2], [ee2], [fecha_ee2], [et2], [fecha_et2], [reg], [fecha_reg], [reg2], [fecha_reg2], [reg3], [fecha_reg3], [reg4], [fecha_reg4], [reg5], [fecha_reg5], [reg6], [fecha_reg6], [pas], [fecha_pas], [id_dependencia], [modalidad_kardex], [mat_cur_obl], [mat_cur_opt], [mat_apr_obl], [mat_apr_opt], [cre_cur_obl], [cre_cur_opt], [cre_apr_obl], [cre_apr_opt], [mat_opt_nec], [desc_area_esp])  VALUES ( " + string.Join(", ", nombres_parametros) + " ) ";
@@ -2021,7 +2018,6 @@ namespace ImpresionDeKardex
 
         private void checkBoxUsarNombreMasRevalidada_CheckedChanged(object sender, EventArgs e)
         {
-            mostrarKardexOrdenado();
             mostrarKardexOrdenado();
         }
 
