@@ -756,7 +756,7 @@ namespace ImpresionDeKardex
             ponVisibleColumna (ColumnasKardex.insc1_fech_ext);          // 9
             ponVisibleColumna (ColumnasKardex.insc1_calf_tit);          // 10
             ponVisibleColumna (ColumnasKardex.insc1_fech_tit);          // 11
-            if (VISIBILIDAD_COLUMNAS.Substring(12, 6).Contains('1'))
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.insc2_calf_ord, 6).Contains('1'))
             {
                 ponVisibleColumna(ColumnasKardex.insc2_calf_ord);       // 12
                 ponVisibleColumna(ColumnasKardex.insc2_fech_ord);       // 13
@@ -775,7 +775,7 @@ namespace ImpresionDeKardex
                 ponNoVisibleColumna(ColumnasKardex.insc2_fech_tit);     // 17
             }
 
-            if (VISIBILIDAD_COLUMNAS.Substring(18, 2).Contains('1'))
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg1_calf, 2).Contains('1'))
             {
                 ponVisibleColumna(ColumnasKardex.reg1_calf);            // 18
                 ponVisibleColumna(ColumnasKardex.reg1_fech);            // 19
@@ -785,7 +785,7 @@ namespace ImpresionDeKardex
                 ponNoVisibleColumna(ColumnasKardex.reg1_calf);          // 18
                 ponNoVisibleColumna(ColumnasKardex.reg1_fech);          // 19
             }
-            if (VISIBILIDAD_COLUMNAS.Substring(20, 2).Contains('1'))
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg2_calf, 2).Contains('1'))
             {
                 ponVisibleColumna(ColumnasKardex.reg2_calf);            // 20
                 ponVisibleColumna(ColumnasKardex.reg2_fech);            // 21
@@ -795,7 +795,7 @@ namespace ImpresionDeKardex
                 ponNoVisibleColumna(ColumnasKardex.reg2_calf);          // 20
                 ponNoVisibleColumna(ColumnasKardex.reg2_fech);          // 21
             }
-            if (VISIBILIDAD_COLUMNAS.Substring(22, 2).Contains('1'))
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg3_calf, 2).Contains('1'))
             {
                 ponVisibleColumna(ColumnasKardex.reg3_calf);            // 22
                 ponVisibleColumna(ColumnasKardex.reg3_fech);            // 23
@@ -805,7 +805,7 @@ namespace ImpresionDeKardex
                 ponNoVisibleColumna(ColumnasKardex.reg3_calf);          // 22
                 ponNoVisibleColumna(ColumnasKardex.reg3_fech);          // 23
             }
-            if (VISIBILIDAD_COLUMNAS.Substring(24, 2).Contains('1'))
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg4_calf, 2).Contains('1'))
             {
                 ponVisibleColumna(ColumnasKardex.reg4_calf);            // 24
                 ponVisibleColumna(ColumnasKardex.reg4_fech);            // 25
@@ -815,7 +815,7 @@ namespace ImpresionDeKardex
                 ponNoVisibleColumna(ColumnasKardex.reg4_calf);          // 24
                 ponNoVisibleColumna(ColumnasKardex.reg4_fech);          // 25
             }
-            if (VISIBILIDAD_COLUMNAS.Substring(26, 2).Contains('1'))
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg5_calf, 2).Contains('1'))
             {
                 ponVisibleColumna(ColumnasKardex.reg5_calf);            // 26
                 ponVisibleColumna(ColumnasKardex.reg5_fech);            // 27
@@ -825,7 +825,7 @@ namespace ImpresionDeKardex
                 ponNoVisibleColumna(ColumnasKardex.reg5_calf);          // 26
                 ponNoVisibleColumna(ColumnasKardex.reg5_fech);          // 27
             }
-            if (VISIBILIDAD_COLUMNAS.Substring(28, 2).Contains('1'))
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg6_calf, 2).Contains('1'))
             {
                 ponVisibleColumna(ColumnasKardex.reg6_calf);            // 28
                 ponVisibleColumna(ColumnasKardex.reg6_fech);            // 29
@@ -835,7 +835,7 @@ namespace ImpresionDeKardex
                 ponNoVisibleColumna(ColumnasKardex.reg6_calf);          // 28
                 ponNoVisibleColumna(ColumnasKardex.reg6_fech);          // 29
             }
-            if (VISIBILIDAD_COLUMNAS.Substring(30, 2).Contains('1'))
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.pas_calf, 2).Contains('1'))
             {
                 ponVisibleColumna(ColumnasKardex.pas_calf);             // 30
                 ponVisibleColumna(ColumnasKardex.pas_fech);             // 31
@@ -851,23 +851,23 @@ namespace ImpresionDeKardex
             // covers condicion and creditos. The name column at 3 is not counted. Since the
             // first-attempt groups are always on, the count is at least 3 and at most 15.
             int n_columnas = 0;
-            if (VISIBILIDAD_COLUMNAS.Substring(1, 2).Contains('1'))  n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(4, 2).Contains('1'))  n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(6, 2).Contains('1'))  n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(8, 2).Contains('1'))  n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(10, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.num, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.condicion, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.insc1_calf_ord, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.insc1_calf_ext, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.insc1_calf_tit, 2).Contains('1')) n_columnas++;
 
-            if (VISIBILIDAD_COLUMNAS.Substring(12, 2).Contains('1')) n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(14, 2).Contains('1')) n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(16, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.insc2_calf_ord, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.insc2_calf_ext, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.insc2_calf_tit, 2).Contains('1')) n_columnas++;
 
-            if (VISIBILIDAD_COLUMNAS.Substring(18, 2).Contains('1')) n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(20, 2).Contains('1')) n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(22, 2).Contains('1')) n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(24, 2).Contains('1')) n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(26, 2).Contains('1')) n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(28, 2).Contains('1')) n_columnas++;
-            if (VISIBILIDAD_COLUMNAS.Substring(30, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg1_calf, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg2_calf, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg3_calf, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg4_calf, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg5_calf, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.reg6_calf, 2).Contains('1')) n_columnas++;
+            if (VISIBILIDAD_COLUMNAS.Substring((int)ColumnasKardex.pas_calf, 2).Contains('1')) n_columnas++;
 
             string TAM_COLUMNA = "", TAM_CON = "", TAM_NOMBRE = "";
             // Fewer printed columns get wider cells and a larger font. TAM_LETRA goes to the
@@ -908,7 +908,7 @@ namespace ImpresionDeKardex
             }
 
             // Character 5 is the credits column.
-            decimal tam_alt = (VISIBILIDAD_COLUMNAS[5].ToString() == "1") ? 0 : Convert.ToDecimal(TAM_CON);
+            decimal tam_alt = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.creditos].ToString() == "1") ? 0 : Convert.ToDecimal(TAM_CON);
             // The name column gets what remains of a 25 cm budget after each counted pair of
             // columns takes TAM_COLUMNA + TAM_CON. With 5 pairs: 0.85 + 1.8 = 2.65, and 25 - 2.65
             // × 5 = 11.75 cm. If the credits column is hidden its TAM_CON share is handed back,
@@ -919,40 +919,40 @@ namespace ImpresionDeKardex
             CONFIG_COLUMNAS[(int)ColumnasKardex.clave_materia].nombre  = "TextboxCLAVE_MATERIA";
             // clave_materia gets no width here; configuraColumnas skips it.
             CONFIG_COLUMNAS[(int)ColumnasKardex.clave_materia].tama    = "0cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.clave_materia].oculto  = (VISIBILIDAD_COLUMNAS[0].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.clave_materia].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.clave_materia].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.num].columna = ColumnasKardex.num;
             CONFIG_COLUMNAS[(int)ColumnasKardex.num].nombre  = "TextboxNUM";
             // The same pattern holds for every column below: a '0' mark gives width 0cm and Hidden
             // true. num, condicion and the grade columns use TAM_COLUMNA; clave_habitat, creditos
             // and the date columns use TAM_CON.
-            CONFIG_COLUMNAS[(int)ColumnasKardex.num].tama    = (VISIBILIDAD_COLUMNAS[1].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.num].oculto  = (VISIBILIDAD_COLUMNAS[1].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.num].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.num].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.num].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.num].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.clave_habitat].columna = ColumnasKardex.clave_habitat;
             CONFIG_COLUMNAS[(int)ColumnasKardex.clave_habitat].nombre  = "TextboxCLAVE_HABITAT";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.clave_habitat].tama    = (VISIBILIDAD_COLUMNAS[2].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.clave_habitat].oculto  = (VISIBILIDAD_COLUMNAS[2].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.clave_habitat].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.clave_habitat].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.clave_habitat].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.clave_habitat].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].columna = ColumnasKardex.nombre_materia;
             CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].nombre  = "TextboxNOMBRE_MATERIA";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].tama    = (VISIBILIDAD_COLUMNAS[3].ToString() == "0") ? "0cm" : TAM_NOMBRE + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].oculto  = (VISIBILIDAD_COLUMNAS[3].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.nombre_materia].ToString() == "0") ? "0cm" : TAM_NOMBRE + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.nombre_materia].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.nombre_materia].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.condicion].columna = ColumnasKardex.condicion;
             CONFIG_COLUMNAS[(int)ColumnasKardex.condicion].nombre  = "TextboxCONDICION";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.condicion].tama    = (VISIBILIDAD_COLUMNAS[4].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.condicion].oculto  = (VISIBILIDAD_COLUMNAS[4].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.condicion].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.condicion].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.condicion].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.condicion].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.creditos].columna = ColumnasKardex.creditos;
             CONFIG_COLUMNAS[(int)ColumnasKardex.creditos].nombre  = "TextboxCREDITOS";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.creditos].tama    = (VISIBILIDAD_COLUMNAS[5].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.creditos].oculto  = (VISIBILIDAD_COLUMNAS[5].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.creditos].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.creditos].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.creditos].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.creditos].ToString() == "1") ? "false" : "true";
 
             // For dependencia "015" with both columns shown, condition and credits each get the
             // mean of the two widths, e.g. (0.85 + 1.8) / 2 = 1.325 cm, which keeps their sum
             // unchanged. This reads the tama strings set just above, so it must stay after them.
-            if (ID_DEPENDENCIA == "015" && VISIBILIDAD_COLUMNAS[4].ToString() == "1" && VISIBILIDAD_COLUMNAS[5].ToString() == "1")
+            if (ID_DEPENDENCIA == "015" && VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.condicion].ToString() == "1" && VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.creditos].ToString() == "1")
             {
                 decimal val_prom_c = (Convert.ToDecimal(CONFIG_COLUMNAS[(int)ColumnasKardex.condicion].tama.Replace("cm", "")) + Convert.ToDecimal(CONFIG_COLUMNAS[(int)ColumnasKardex.creditos].tama.Replace("cm", ""))) / 2;
                 CONFIG_COLUMNAS[(int)ColumnasKardex.condicion].tama = val_prom_c.ToString() + "cm";
@@ -961,135 +961,135 @@ namespace ImpresionDeKardex
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ord].columna = ColumnasKardex.insc1_calf_ord;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ord].nombre  = "TextboxINSC1_CALIF_ORD";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ord].tama    = (VISIBILIDAD_COLUMNAS[6].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ord].oculto  = (VISIBILIDAD_COLUMNAS[6].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ord].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_calf_ord].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ord].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_calf_ord].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ord].columna = ColumnasKardex.insc1_fech_ord;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ord].nombre  = "TextboxINSC1_FECH_ORD";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ord].tama    = (VISIBILIDAD_COLUMNAS[7].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ord].oculto  = (VISIBILIDAD_COLUMNAS[7].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ord].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_fech_ord].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ord].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_fech_ord].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ext].columna = ColumnasKardex.insc1_calf_ext;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ext].nombre  = "TextboxINSC1_CALIF_EXT";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ext].tama    = (VISIBILIDAD_COLUMNAS[8].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ext].oculto  = (VISIBILIDAD_COLUMNAS[8].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ext].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_calf_ext].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_ext].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_calf_ext].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ext].columna = ColumnasKardex.insc1_fech_ext;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ext].nombre  = "TextboxINSC1_FECH_EXT";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ext].tama    = (VISIBILIDAD_COLUMNAS[9].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ext].oculto  = (VISIBILIDAD_COLUMNAS[9].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ext].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_fech_ext].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_ext].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_fech_ext].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_tit].columna = ColumnasKardex.insc1_calf_tit;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_tit].nombre  = "TextboxINSC1_CALIF_TIT";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_tit].tama    = (VISIBILIDAD_COLUMNAS[10].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_tit].oculto  = (VISIBILIDAD_COLUMNAS[10].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_tit].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_calf_tit].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_calf_tit].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_calf_tit].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_tit].columna = ColumnasKardex.insc1_fech_tit;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_tit].nombre  = "TextboxINSC1_FECH_TIT";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_tit].tama    = (VISIBILIDAD_COLUMNAS[11].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_tit].oculto  = (VISIBILIDAD_COLUMNAS[11].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_tit].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_fech_tit].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc1_fech_tit].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc1_fech_tit].ToString() == "1") ? "false" : "true";
 
             // ------------------------------------------------------------------------------------------------------------------------------
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ord].columna = ColumnasKardex.insc2_calf_ord;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ord].nombre  = "TextboxINSC2_CALIF_ORD";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ord].tama    = (VISIBILIDAD_COLUMNAS[12].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ord].oculto  = (VISIBILIDAD_COLUMNAS[12].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ord].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_calf_ord].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ord].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_calf_ord].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ord].columna = ColumnasKardex.insc2_fech_ord;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ord].nombre  = "TextboxINSC2_FECH_ORD";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ord].tama    = (VISIBILIDAD_COLUMNAS[13].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ord].oculto  = (VISIBILIDAD_COLUMNAS[13].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ord].tama    = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_fech_ord].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ord].oculto  = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_fech_ord].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ext].columna = ColumnasKardex.insc2_calf_ext;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ext].nombre = "TextboxINSC2_CALIF_EXT";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ext].tama = (VISIBILIDAD_COLUMNAS[14].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ext].oculto = (VISIBILIDAD_COLUMNAS[14].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ext].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_calf_ext].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_ext].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_calf_ext].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ext].columna = ColumnasKardex.insc2_fech_ext;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ext].nombre = "TextboxINSC2_FECH_EXT";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ext].tama = (VISIBILIDAD_COLUMNAS[15].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ext].oculto = (VISIBILIDAD_COLUMNAS[15].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ext].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_fech_ext].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_ext].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_fech_ext].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_tit].columna = ColumnasKardex.insc2_calf_tit;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_tit].nombre = "TextboxINSC2_CALIF_TIT";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_tit].tama = (VISIBILIDAD_COLUMNAS[16].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_tit].oculto = (VISIBILIDAD_COLUMNAS[16].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_tit].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_calf_tit].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_calf_tit].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_calf_tit].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_tit].columna = ColumnasKardex.insc2_fech_tit;
             CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_tit].nombre = "TextboxINSC2_FECH_TIT";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_tit].tama = (VISIBILIDAD_COLUMNAS[17].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_tit].oculto = (VISIBILIDAD_COLUMNAS[17].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_tit].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_fech_tit].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.insc2_fech_tit].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.insc2_fech_tit].ToString() == "1") ? "false" : "true";
 
             //------------------------------------------------------------------------------------------------------------------------------
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_calf].columna = ColumnasKardex.reg1_calf;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_calf].nombre = "TextboxREG1_CALIF";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_calf].tama = (VISIBILIDAD_COLUMNAS[18].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_calf].oculto = (VISIBILIDAD_COLUMNAS[18].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_calf].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg1_calf].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_calf].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg1_calf].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_fech].columna = ColumnasKardex.reg1_fech;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_fech].nombre = "TextboxREG1_FECH";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_fech].tama = (VISIBILIDAD_COLUMNAS[19].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_fech].oculto = (VISIBILIDAD_COLUMNAS[19].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_fech].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg1_fech].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg1_fech].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg1_fech].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_calf].columna = ColumnasKardex.reg2_calf;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_calf].nombre = "TextboxREG2_CALIF";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_calf].tama = (VISIBILIDAD_COLUMNAS[20].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_calf].oculto = (VISIBILIDAD_COLUMNAS[20].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_calf].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg2_calf].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_calf].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg2_calf].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_fech].columna = ColumnasKardex.reg2_fech;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_fech].nombre = "TextboxREG2_FECH";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_fech].tama = (VISIBILIDAD_COLUMNAS[21].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_fech].oculto = (VISIBILIDAD_COLUMNAS[21].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_fech].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg2_fech].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg2_fech].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg2_fech].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_calf].columna = ColumnasKardex.reg3_calf;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_calf].nombre = "TextboxREG3_CALIF";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_calf].tama = (VISIBILIDAD_COLUMNAS[22].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_calf].oculto = (VISIBILIDAD_COLUMNAS[22].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_calf].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg3_calf].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_calf].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg3_calf].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_fech].columna = ColumnasKardex.reg3_fech;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_fech].nombre = "TextboxREG3_FECH";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_fech].tama = (VISIBILIDAD_COLUMNAS[23].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_fech].oculto = (VISIBILIDAD_COLUMNAS[23].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_fech].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg3_fech].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg3_fech].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg3_fech].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_calf].columna = ColumnasKardex.reg4_calf;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_calf].nombre = "TextboxREG4_CALIF";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_calf].tama = (VISIBILIDAD_COLUMNAS[24].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_calf].oculto = (VISIBILIDAD_COLUMNAS[24].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_calf].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg4_calf].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_calf].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg4_calf].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_fech].columna = ColumnasKardex.reg4_fech;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_fech].nombre = "TextboxREG4_FECH";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_fech].tama = (VISIBILIDAD_COLUMNAS[25].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_fech].oculto = (VISIBILIDAD_COLUMNAS[25].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_fech].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg4_fech].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg4_fech].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg4_fech].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_calf].columna = ColumnasKardex.reg5_calf;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_calf].nombre = "TextboxREG5_CALIF";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_calf].tama = (VISIBILIDAD_COLUMNAS[26].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_calf].oculto = (VISIBILIDAD_COLUMNAS[26].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_calf].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg5_calf].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_calf].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg5_calf].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_fech].columna = ColumnasKardex.reg5_fech;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_fech].nombre = "TextboxREG5_FECH";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_fech].tama = (VISIBILIDAD_COLUMNAS[27].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_fech].oculto = (VISIBILIDAD_COLUMNAS[27].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_fech].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg5_fech].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg5_fech].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg5_fech].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_calf].columna = ColumnasKardex.reg6_calf;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_calf].nombre = "TextboxREG6_CALIF";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_calf].tama = (VISIBILIDAD_COLUMNAS[28].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_calf].oculto = (VISIBILIDAD_COLUMNAS[28].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_calf].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg6_calf].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_calf].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg6_calf].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_fech].columna = ColumnasKardex.reg6_fech;
             CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_fech].nombre = "TextboxREG6_FECH";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_fech].tama = (VISIBILIDAD_COLUMNAS[29].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_fech].oculto = (VISIBILIDAD_COLUMNAS[29].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_fech].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg6_fech].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.reg6_fech].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.reg6_fech].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.pas_calf].columna = ColumnasKardex.pas_calf;
             CONFIG_COLUMNAS[(int)ColumnasKardex.pas_calf].nombre = "TextboxPAS_CALIF";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.pas_calf].tama = (VISIBILIDAD_COLUMNAS[30].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.pas_calf].oculto = (VISIBILIDAD_COLUMNAS[30].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.pas_calf].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.pas_calf].ToString() == "0") ? "0cm" : TAM_COLUMNA + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.pas_calf].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.pas_calf].ToString() == "1") ? "false" : "true";
 
             CONFIG_COLUMNAS[(int)ColumnasKardex.pas_fech].columna = ColumnasKardex.pas_fech;
             CONFIG_COLUMNAS[(int)ColumnasKardex.pas_fech].nombre = "TextboxPAS_FECH";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.pas_fech].tama = (VISIBILIDAD_COLUMNAS[31].ToString() == "0") ? "0cm" : TAM_CON + "cm";
-            CONFIG_COLUMNAS[(int)ColumnasKardex.pas_fech].oculto = (VISIBILIDAD_COLUMNAS[31].ToString() == "1") ? "false" : "true";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.pas_fech].tama = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.pas_fech].ToString() == "0") ? "0cm" : TAM_CON + "cm";
+            CONFIG_COLUMNAS[(int)ColumnasKardex.pas_fech].oculto = (VISIBILIDAD_COLUMNAS[(int)ColumnasKardex.pas_fech].ToString() == "1") ? "false" : "true";
         }
 
         /// <summary>
@@ -1522,21 +1522,21 @@ namespace ImpresionDeKardex
             
             // A 1-based row number padded to two digits, so index 0 gives "01". From 100 on the
             // number grows to three digits, since PadLeft does not truncate.
-            kardex[1]  = (n_renglon + 1).ToString().PadLeft(2, '0');
+            kardex[(int)ColumnasKardex.num] = (n_renglon + 1).ToString().PadLeft(2, '0');
             ponVisibleColumna(ColumnasKardex.num);
 
-            kardex[2]  = clave_habitat;
+            kardex[(int)ColumnasKardex.clave_habitat] = clave_habitat;
             ponVisibleColumna(ColumnasKardex.clave_habitat);
 
-            kardex[0]  = info_materia.Rows[0]["clave_materia"].ToString();
+            kardex[(int)ColumnasKardex.clave_materia] = info_materia.Rows[0]["clave_materia"].ToString();
 
-            kardex[3]  = nombre_materia;
+            kardex[(int)ColumnasKardex.nombre_materia] = nombre_materia;
             ponVisibleColumna(ColumnasKardex.nombre_materia);
 
             if (MODALIDAD_RESUMEN_KARDEX == "CON CREDITOS")
             {
                 // Credits come only from the first row.
-                kardex[5] = info_materia.Rows[0]["creditos"].ToString();
+                kardex[(int)ColumnasKardex.creditos] = info_materia.Rows[0]["creditos"].ToString();
                 ponVisibleColumna(ColumnasKardex.creditos);
             }
 
@@ -1545,13 +1545,13 @@ namespace ImpresionDeKardex
             DataRow[] estado_materia = info_materia.Select("estado_materia = 'A'");
             if (estado_materia.Length > 0)
             {
-                kardex[4]  = "APR";
+                kardex[(int)ColumnasKardex.condicion] = "APR";
                 if (NOMENCLATURA.Contains(ABREVIACIONES[(int)Abr.APR, 0]))
                     NOMENCLATURA = NOMENCLATURA.Replace(ABREVIACIONES[(int)Abr.APR, 0], ABREVIACIONES[(int)Abr.APR, 1]);
             }
             else
             {
-                kardex[4] = "REP";
+                kardex[(int)ColumnasKardex.condicion] = "REP";
                 if (NOMENCLATURA.Contains(ABREVIACIONES[(int)Abr.REP, 0]))
                     NOMENCLATURA = NOMENCLATURA.Replace(ABREVIACIONES[(int)Abr.REP, 0], ABREVIACIONES[(int)Abr.REP, 1]);
             }
@@ -1569,47 +1569,47 @@ namespace ImpresionDeKardex
                 if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "1"
                     && esExamenOrdinario(calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString()))
                 {
-                    kardex[6]  = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.insc1_calf_ord] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.insc1_calf_ord);
                     // The date is the first space-separated part of the value's ToString, so its
                     // format follows the current culture's short date.
-                    kardex[7]  = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.insc1_fech_ord] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.insc1_fech_ord);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "1" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "2")
                 {
-                    kardex[8]  = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.insc1_calf_ext] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.insc1_calf_ext);
-                    kardex[9]  = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.insc1_fech_ext] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.insc1_fech_ext);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "1" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "3")
                 {
-                    kardex[10] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.insc1_calf_tit] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.insc1_calf_tit);
-                    kardex[11] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.insc1_fech_tit] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.insc1_fech_tit);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "2" 
                     && esExamenOrdinario(calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString()))
                 {
-                    kardex[12] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.insc2_calf_ord] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.insc2_calf_ord);
-                    kardex[13] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.insc2_fech_ord] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.insc2_fech_ord);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "2" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "2")
                 {
-                    kardex[14] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.insc2_calf_ext] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.insc2_calf_ext);
-                    kardex[15] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.insc2_fech_ext] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.insc2_fech_ext);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "2" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "3")
                 {
-                    kardex[16] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.insc2_calf_tit] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.insc2_calf_tit);
-                    kardex[17] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.insc2_fech_tit] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.insc2_fech_tit);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "1" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "4")
@@ -1617,9 +1617,9 @@ namespace ImpresionDeKardex
                     if (NOMENCLATURA.Contains(ABREVIACIONES[(int)Abr.REG, 0]))
                         NOMENCLATURA = NOMENCLATURA.Replace(ABREVIACIONES[(int)Abr.REG, 0], ABREVIACIONES[(int)Abr.REG, 1]);
 
-                    kardex[18] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.reg1_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.reg1_calf);
-                    kardex[19] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.reg1_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.reg1_fech);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "2" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "4")
@@ -1627,9 +1627,9 @@ namespace ImpresionDeKardex
                     if (NOMENCLATURA.Contains(ABREVIACIONES[(int)Abr.REG, 0]))
                         NOMENCLATURA = NOMENCLATURA.Replace(ABREVIACIONES[(int)Abr.REG, 0], ABREVIACIONES[(int)Abr.REG, 1]);
 
-                    kardex[20] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.reg2_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.reg2_calf);
-                    kardex[21] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.reg2_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.reg2_fech);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "3" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "4")
@@ -1637,9 +1637,9 @@ namespace ImpresionDeKardex
                     if (NOMENCLATURA.Contains(ABREVIACIONES[(int)Abr.REG, 0]))
                         NOMENCLATURA = NOMENCLATURA.Replace(ABREVIACIONES[(int)Abr.REG, 0], ABREVIACIONES[(int)Abr.REG, 1]);
 
-                    kardex[22] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.reg3_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.reg3_calf);
-                    kardex[23] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.reg3_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.reg3_fech);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "4" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "4")
@@ -1647,9 +1647,9 @@ namespace ImpresionDeKardex
                     if (NOMENCLATURA.Contains(ABREVIACIONES[(int)Abr.REG, 0]))
                         NOMENCLATURA = NOMENCLATURA.Replace(ABREVIACIONES[(int)Abr.REG, 0], ABREVIACIONES[(int)Abr.REG, 1]);
 
-                    kardex[24] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.reg4_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.reg4_calf);
-                    kardex[25] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.reg4_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.reg4_fech);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "5" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "4")
@@ -1657,9 +1657,9 @@ namespace ImpresionDeKardex
                     if (NOMENCLATURA.Contains(ABREVIACIONES[(int)Abr.REG, 0]))
                         NOMENCLATURA = NOMENCLATURA.Replace(ABREVIACIONES[(int)Abr.REG, 0], ABREVIACIONES[(int)Abr.REG, 1]);
 
-                    kardex[26] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.reg5_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.reg5_calf);
-                    kardex[27] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.reg5_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.reg5_fech);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "6" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "4")
@@ -1667,9 +1667,9 @@ namespace ImpresionDeKardex
                     if (NOMENCLATURA.Contains(ABREVIACIONES[(int)Abr.REG, 0]))
                         NOMENCLATURA = NOMENCLATURA.Replace(ABREVIACIONES[(int)Abr.REG, 0], ABREVIACIONES[(int)Abr.REG, 1]);
 
-                    kardex[28] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.reg6_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.reg6_calf);
-                    kardex[29] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.reg6_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.reg6_fech);
                 }
                 else if (calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "5")
@@ -1677,34 +1677,34 @@ namespace ImpresionDeKardex
                     if (NOMENCLATURA.Contains(ABREVIACIONES[(int)Abr.DER_PAS, 0]))
                         NOMENCLATURA = NOMENCLATURA.Replace(ABREVIACIONES[(int)Abr.DER_PAS, 0], ABREVIACIONES[(int)Abr.DER_PAS, 1]);
 
-                    kardex[30] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.pas_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.pas_calf);
-                    kardex[31] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.pas_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.pas_fech);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "3" 
                     && esExamenOrdinario(calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString()))
                 {
                     TERCERA_OPORTUNIDAD = true;
-                    kardex[24] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.reg4_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.reg4_calf);
-                    kardex[25] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.reg4_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.reg4_fech);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "3" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "2")
                 {
                     TERCERA_OPORTUNIDAD = true;
-                    kardex[26] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.reg5_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.reg5_calf);
-                    kardex[27] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.reg5_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.reg5_fech);
                 }
                 else if (calificaciones_materia.Rows[i]["numero_oportunidad"].ToString() == "3" && calificaciones_materia.Rows[i]["clave_tipo_examen"].ToString() == "3")
                 {
                     TERCERA_OPORTUNIDAD = true;
-                    kardex[28] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
+                    kardex[(int)ColumnasKardex.reg6_calf] = calificaciones_materia.Rows[i]["calificacion"].ToString().Trim();
                     ponVisibleColumna(ColumnasKardex.reg6_calf);
-                    kardex[29] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
+                    kardex[(int)ColumnasKardex.reg6_fech] = calificaciones_materia.Rows[i]["fecha_acta"].ToString().Split(' ')[0];
                     ponVisibleColumna(ColumnasKardex.reg6_fech);
                 }
             }
